@@ -27,6 +27,15 @@ namespace VidInfo
         }
 
         /// <summary>
+        /// Holds only a picture size, written as ffmpeg prints it, so that another probe's size
+        /// goes through the same Aspect and Quality rules.
+        /// </summary>
+        internal FFMPEG(int width, int height)
+        {
+            this.sResultChunk = ": Video: , " + width.ToString() + "x" + height.ToString() + "\r\n";
+        }
+
+        /// <summary>
         /// Valid is true only when the file exists and the probe did not throw; the output itself
         /// may still be empty.
         /// </summary>
@@ -740,9 +749,9 @@ namespace VidInfo
 
                     sInfo.StandardOutputEncoding = Encoding.UTF8;
 
-                    // Resolved relative to the working directory and PATH, not an absolute
-                    // location.
-                    sInfo.FileName = "ffmpeg.exe";
+                    // Found through PATH, not an absolute location; "ffmpeg.exe" on Windows and
+                    // "ffmpeg" elsewhere, as VideoInfo starts ffprobe.
+                    sInfo.FileName = (Utils.WindowsEnvironment ? "ffmpeg.exe" : "ffmpeg");
                     sInfo.CreateNoWindow = true;
 
                     sInfo.WorkingDirectory = Directory.GetCurrentDirectory();

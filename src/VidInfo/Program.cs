@@ -750,6 +750,11 @@ namespace VidInfo
                                 }
                                 Out += "\t</FFMPEG>\r\n";
                             }
+                            else
+                            {
+                                // No tool gave data: the combined block is still closed.
+                                Out += "\t</CombinedDetails>\r\n";
+                            }
                             // The channel warning is checked after the tool sections, even if the
                             // valid-data block above was skipped.
                             if (mi.Valid || ff.Valid)
