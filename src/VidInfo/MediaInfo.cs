@@ -12,6 +12,7 @@ namespace VidInfo
     {
         public bool Valid = false;
         private IntPtr Handle = IntPtr.Zero;
+        private int _WhichStreamToUseForAudio = -1;
 
         // The library's stream kinds and info kinds
         private const int General = 0;
@@ -189,11 +190,20 @@ namespace VidInfo
         {
             get
             {
+                // Rated once: the report asks for it many times
+                if (this._WhichStreamToUseForAudio != -1) return this._WhichStreamToUseForAudio;
                 int best = 0;
+                double highest = RateAudioQuality(0);
                 for (int i = 1; i < NumberOfAudioStreams; i++)
                 {
-                    if (RateAudioQuality(i) > RateAudioQuality(best)) best = i;
+                    double rating = RateAudioQuality(i);
+                    if (rating > highest)
+                    {
+                        highest = rating;
+                        best = i;
+                    }
                 }
+                this._WhichStreamToUseForAudio = best;
                 return best;
             }
         }
