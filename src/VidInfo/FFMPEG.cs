@@ -785,6 +785,8 @@ namespace VidInfo
                     try { pFFMPEG.Kill(); }
                     catch { }
 
+                    // Waits for the exit and for both readers to reach the end of their streams
+                    pFFMPEG.WaitForExit();
 
                     try
                     {
@@ -794,8 +796,6 @@ namespace VidInfo
                     {
                     }
                 }
-                // Read after disposal; async reader callbacks may still be appending, so the tail
-                // of the output can be missing.
                 return this.FFMPEG_Data;
 
             }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using Xunit;
 
@@ -114,9 +115,13 @@ namespace VidInfo.Tests
             Assert.Equal("5.1", (string)ffmpeg.Element("AudioChannels"));
             Assert.Equal("6", (string)ffmpeg.Element("AudioChannelsCombined"));
 
-            Assert.Equal(1280, FFMPEG.GetWidth(video));
-            Assert.Equal(720, FFMPEG.GetHeight(video));
-            Assert.Equal("16:9", FFMPEG.GetAspect(video));
+            // several launches at once, as the readers then lag behind the exit
+            Parallel.For(0, 8, new ParallelOptions { MaxDegreeOfParallelism = 4 }, i =>
+            {
+                Assert.Equal(1280, FFMPEG.GetWidth(video));
+                Assert.Equal(720, FFMPEG.GetHeight(video));
+                Assert.Equal("16:9", FFMPEG.GetAspect(video));
+            });
         }
 
         [Fact]
