@@ -70,6 +70,8 @@ namespace VidInfo
                 {
                     // Retry using Exact Height & Width
                     double aspctRatio = Utils.CDbl(this.Width.ToString(), 0) / Utils.CDbl(this.Height.ToString(), 0);
+                    // No height gives NaN or infinity, not an exception: the old way is used then
+                    if (double.IsNaN(aspctRatio) || double.IsInfinity(aspctRatio)) throw new DivideByZeroException();
 
                     // Buckets by width/height, e.g. 720x480 gives 1.5 which is "4:3", and
                     // 1920x1080 gives 1.78 which is "16:9".
@@ -438,7 +440,7 @@ namespace VidInfo
 
                 if (sRaw == "h264") return "H.264";
 
-                if (sRaw == "livx264") return "x264";
+                if (sRaw == "libx264") return "x264";
 
                 if (sRaw == "libxvid") return "XviD";
 
@@ -796,7 +798,7 @@ namespace VidInfo
                     {
                     }
                 }
-                return this.FFMPEG_Data;
+                lock (this.locker) { return this.FFMPEG_Data; }
 
             }
 

@@ -164,13 +164,12 @@ namespace VidInfo
         {
             get
             {
-                // Searches the whole path, so a dot in a folder name with none in the file name
-                // gives that folder's tail, e.g. "C:\a.b\c" gives ".b\c".
-                if ((this._Extension == string.Empty) && (this._FullFileName.Contains(".")))
+                // Searches the file name only, so "C:\a.b\c" gives no extension.
+                if ((this._Extension == string.Empty) && (this.Name.Contains(".")))
                 {
                     try
                     {
-                        this._Extension = _FullFileName.Substring(_FullFileName.LastIndexOf('.'));
+                        this._Extension = Name.Substring(Name.LastIndexOf('.'));
                     }
                     catch { }
                 }

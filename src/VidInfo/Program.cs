@@ -194,6 +194,7 @@ namespace VidInfo
                     if (DoCombined)
                     {
                         Out += "\t<CombinedDetails>\r\n";
+                        bool CombinedOpen = true;
                         try
                         {
                             // A tool that is switched off is built with its empty constructor. The
@@ -533,6 +534,7 @@ namespace VidInfo
                                 // The merged block closes here, and the per-tool sections follow
                                 // as siblings under VidInfo.
                                 Out += "\t</CombinedDetails>\r\n";
+                                CombinedOpen = false;
 
                                 Out += "\t<ffprobe>\r\n";
                                 if (DoFFProbe && fp.Valid)
@@ -754,15 +756,15 @@ namespace VidInfo
                             {
                                 // No tool gave data: the combined block is still closed.
                                 Out += "\t</CombinedDetails>\r\n";
+                                CombinedOpen = false;
                             }
                             // The channel warning is checked after the tool sections, even if the
                             // valid-data block above was skipped.
                             if (mi.Valid || ff.Valid)
                             {
                                 // This compares the channel text of MediaInfo's preferred stream
-                                // with FFMPEG's as strings. When FFMPEG is off, its value comes
-                                // from the empty instance.
-                                if (DoMediaInfo && mi.Valid && mi.AudioChannelsCombined(mi.WhichStreamToUseForAudio) != ff.AudioChannelsCombined)
+                                // with FFMPEG's as strings, only when both gave data.
+                                if (DoMediaInfo && mi.Valid && DoFFMPEG && ff.Valid && mi.AudioChannelsCombined(mi.WhichStreamToUseForAudio) != ff.AudioChannelsCombined)
                                 {
                                     Out += "\t<CombinedWarning>\r\n";
                                     Out += "\t\t<Message>MediaInfo and FFMPEG don't agree on the number of channels.  This is usually caused by quality inspection differences in the audio streams.</Message>\r\n";
@@ -773,8 +775,8 @@ namespace VidInfo
                         catch
                         {
                             // If the merge throws, the closing tag for the combined block is still
-                            // written, so the XML has it.
-                            Out += "\t</CombinedDetails>\r\n";
+                            // written, unless it was closed before the throw.
+                            if (CombinedOpen) Out += "\t</CombinedDetails>\r\n";
                         }
                     }
                     else

@@ -48,10 +48,10 @@ namespace ffprobe
 			//get all the data ffprobe has about the video
 			if (Utils.WindowsEnvironment) ffprobeAllTXT = ProgramLauncher.LaunchProgram("ffprobe.exe", FFMPEG_ARGS).Trim() + System.Environment.NewLine + System.Environment.NewLine;
 			else ffprobeAllTXT = ProgramLauncher.LaunchProgram("ffprobe", FFMPEG_ARGS) + System.Environment.NewLine + System.Environment.NewLine;
-			if (!Utils.ValidText(this.ffprobeFormatTXT)) this.ffprobeFormatTXT = ProgramLauncher.AllOutput; //when the file has no streams we want to be able to give feedback about the remaining parts.
 			//
 			//ffprobeFormatTXT = container info
 			ffprobeFormatTXT = Utils.ChopperBlank(ffprobeAllTXT, "format|", Environment.NewLine, 0, true) + System.Environment.NewLine;
+			if (!Utils.ValidText(this.ffprobeFormatTXT)) this.ffprobeFormatTXT = ProgramLauncher.AllOutput; //when the file has no streams we want to be able to give feedback about the remaining parts.
 			//
 			//
 			//avoid parsing the entire thing, such as attachments
@@ -702,6 +702,7 @@ namespace ffprobe
 		{
 			get {
 				//ratio value
+				if (VideoHeight == 0) return 0; //no video stream
 				return Utils.CDbl_FFPROBE((object)VideoWidth, 0) / Utils.CDbl_FFPROBE((object)VideoHeight, 0);
 			}
 		}
@@ -716,6 +717,8 @@ namespace ffprobe
 					double _ratio_width = Utils.CDbl_FFPROBE(spl_ar[0], 0);
 					double _ratio_height = Utils.CDbl_FFPROBE(spl_ar[1], 0);
 					double _global_calc_var = _ratio_width / _ratio_height;
+					// No height gives NaN or infinity, which stays "unknown".
+					if (double.IsNaN(_global_calc_var) || double.IsInfinity(_global_calc_var)) return _as_ratio_string;
 					// Ratio bands by width divided by height. 1920x1080 gives 1.78, which is
 					// "16:9"; 1920x800 gives 2.4, which is "2.35:1".
 					if (_global_calc_var <= 1.50) _as_ratio_string = "4:3";
@@ -752,9 +755,10 @@ namespace ffprobe
 				try
 				{
 					double _framecount = Utils.CDbl_FFPROBE(VideoStream.Tag("nb_frames"), 0);
+					double _framecount_duration = Utils.CDbl_FFPROBE(VideoStream.Tag("duration"), 0);
 					// Frame count over stream duration, for example 2400 frames over 100 s gives
-					// 24 fps. Any exception falls through to the next source.
-					if (_framecount > 0) return _framecount / Utils.CDbl_FFPROBE(VideoStream.Tag("duration"), 0); //with nb_frames everything is more perfect
+					// 24 fps. No duration, or any exception, falls through to the next source.
+					if (_framecount > 0 && _framecount_duration > 0) return _framecount / _framecount_duration; //with nb_frames everything is more perfect
 				}
 				catch { }
 				//

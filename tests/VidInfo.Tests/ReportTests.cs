@@ -46,6 +46,28 @@ namespace VidInfo.Tests
             Assert.Equal(new[] { "File", "CombinedDetails", "ffprobe", "MediaInfo", "FFMPEG" }, report.Elements().Select(e => e.Name.LocalName).ToArray());
             Assert.Equal("1280", (string)report.Element("MediaInfo").Element("VideoWidth"));
             Assert.Equal("1280", (string)report.Element("FFMPEG").Element("VideoWidth"));
+
+            // with FFMPEG off there is nothing to disagree with
+            Assert.Null(Media.Report(Surround(), "CM").Element("CombinedWarning"));
+        }
+
+        [Fact]
+        public void MissingSizeOrDurationLeavesAspectAndRateUnknown()
+        {
+            // stereo AAC and no video stream
+            string song = Path.Combine(Media.Folder, "song.m4a");
+            Media.Ffmpeg("-f lavfi -i sine=frequency=440:sample_rate=48000 -t 2 -ac 2 -c:a aac \"" + song + "\"");
+            XElement report = Media.Report(song, "CFMP");
+            foreach (string section in new[] { "CombinedDetails", "ffprobe", "MediaInfo", "FFMPEG" })
+            {
+                Assert.Equal("unknown", (string)report.Element(section).Element("VideoAspect"));
+            }
+            Assert.Equal("0.00:1", (string)report.Element("ffprobe").Element("VideoAspectForMB"));
+
+            // one frame, whose stream duration is 0 in a time base of 1 s
+            string frame = Path.Combine(Media.Folder, "one-frame.mp4");
+            Media.Ffmpeg("-f lavfi -i testsrc=size=320x240:rate=25 -frames:v 1 -c:v libx264 -video_track_timescale 1 \"" + frame + "\"");
+            Assert.Equal("0", (string)Media.Report(frame, "P").Element("ffprobe").Element("VideoFrameRate"));
         }
 
         [Fact]
