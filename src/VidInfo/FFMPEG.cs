@@ -236,8 +236,8 @@ namespace VidInfo
 
                 // Both cuts remove a trailing layout note, e.g. "5.1 (side)" and "5.1(side)" both
                 // become "5.1".
-                sResult = Utils.Chopper(sResult, (string)null, " (");   // for 5.1 (side)
-                sResult = Utils.Chopper(sResult, (string)null, "(");    // for 5.1(side) - w/o a space - happens on DTS mkv where the other<space>( doesn't work
+                sResult = Utils.Chopper(sResult, null, " (");   // for 5.1 (side)
+                sResult = Utils.Chopper(sResult, null, "(");    // for 5.1(side) - w/o a space - happens on DTS mkv where the other<space>( doesn't work
 
                 // in the example string, result should equal stereo.. so we return the 2 channel count...
                 // otherwise we pass return whatever was there (5.1 etc..)
@@ -274,8 +274,8 @@ namespace VidInfo
                     sResult = Utils.ChopperBlank(sRight_AudioChannelsChunk, "00 Hz, ", ",");
                 }
 
-                sResult = Utils.Chopper(sResult, (string)null, " (");   // for 5.1 (side)
-                sResult = Utils.Chopper(sResult, (string)null, "(");    // for 5.1(side) - w/o a space - happens on DTS mkv where the other<space>( doesn't work
+                sResult = Utils.Chopper(sResult, null, " (");   // for 5.1 (side)
+                sResult = Utils.Chopper(sResult, null, "(");    // for 5.1(side) - w/o a space - happens on DTS mkv where the other<space>( doesn't work
 
                 // in the example string, result should equal stereo.. so we return the 2 channel count...
                 // otherwise we pass return whatever was there (5.1 etc..)
@@ -349,8 +349,8 @@ namespace VidInfo
                 if (sRight_AudioCodecChunk.ToLower() == "dts (dts-hd)" /*2011-08-01..*/) return "DTS-HD";
                 if (sRight_AudioCodecChunk.ToLower() == "dts (dts-es)" /*2010-09-15*/) return "DTS-ES";
 
-                sRight_AudioCodecChunk = Utils.Chopper(sRight_AudioCodecChunk, (string)null, " (");
-                sRight_AudioCodecChunk = Utils.Chopper(sRight_AudioCodecChunk, (string)null, "(");
+                sRight_AudioCodecChunk = Utils.Chopper(sRight_AudioCodecChunk, null, " (");
+                sRight_AudioCodecChunk = Utils.Chopper(sRight_AudioCodecChunk, null, "(");
 
                 if (sRight_AudioCodecChunk.ToLower() == "a_dts") return "DTS";
                 if (sRight_AudioCodecChunk.ToLower() == "dca") return "DTS";
@@ -372,8 +372,8 @@ namespace VidInfo
             {
                 string sRight_AudioCodecChunk = Utils.ChopperBlank(Utils.ChopperBlank(sResultChunk, ": Audio: ", "\r\n"), string.Empty, ",");
 
-                sRight_AudioCodecChunk = Utils.Chopper(sRight_AudioCodecChunk, (string)null, " (");
-                sRight_AudioCodecChunk = Utils.Chopper(sRight_AudioCodecChunk, (string)null, "(");
+                sRight_AudioCodecChunk = Utils.Chopper(sRight_AudioCodecChunk, null, " (");
+                sRight_AudioCodecChunk = Utils.Chopper(sRight_AudioCodecChunk, null, "(");
                 
                 return sRight_AudioCodecChunk.ToUpper();
             }
@@ -415,8 +415,8 @@ namespace VidInfo
                 if (sRaw.ToLower().Contains("xvid")) return "XviD";
 
 
-                sRaw = Utils.Chopper(sRaw, (string)null, " (");
-                sRaw = Utils.Chopper(sRaw, (string)null, "(");
+                sRaw = Utils.Chopper(sRaw, null, " (");
+                sRaw = Utils.Chopper(sRaw, null, "(");
 
                 if (sRaw == "mpegvideo") return "MPEG-1";
                 if (sRaw == "mpeg1video") return "MPEG-1";

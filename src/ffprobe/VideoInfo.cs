@@ -703,7 +703,7 @@ namespace ffprobe
 			get {
 				//ratio value
 				if (VideoHeight == 0) return 0; //no video stream
-				return Utils.CDbl_FFPROBE((object)VideoWidth, 0) / Utils.CDbl_FFPROBE((object)VideoHeight, 0);
+				return Utils.CDbl_FFPROBE(VideoWidth, 0) / Utils.CDbl_FFPROBE(VideoHeight, 0);
 			}
 		}
 
