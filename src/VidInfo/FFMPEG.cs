@@ -69,7 +69,7 @@ namespace VidInfo
                 try
                 {
                     // Retry using Exact Height & Width
-                    double aspctRatio = Utils.CDbl(this.Width.ToString(), 0) / Utils.CDbl(this.Height.ToString(), 0);
+                    double aspctRatio = Utils.CDbl(this.Width, 0) / Utils.CDbl(this.Height, 0);
                     // No height gives NaN or infinity, not an exception: the old way is used then
                     if (double.IsNaN(aspctRatio) || double.IsInfinity(aspctRatio)) throw new DivideByZeroException();
 
@@ -789,14 +789,6 @@ namespace VidInfo
 
                     // Waits for the exit and for both readers to reach the end of their streams
                     pFFMPEG.WaitForExit();
-
-                    try
-                    {
-                        int exitCode = pFFMPEG.ExitCode;
-                    }
-                    catch
-                    {
-                    }
                 }
                 lock (this.locker) { return this.FFMPEG_Data; }
 

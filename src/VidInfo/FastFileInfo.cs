@@ -50,8 +50,7 @@ namespace VidInfo
         {
             get
             {
-                var _LastWriteTime = FastIO.LastWriteTimeOfFile(this._FullFileName);
-                return _LastWriteTime;
+                return FastIO.LastWriteTimeOfFile(this._FullFileName);
             }
         }
 
@@ -98,8 +97,7 @@ namespace VidInfo
 
         public static long Length_Quick(string FullFileName)
         {
-            var _Length = DiskTools.GetFileSize(FullFileName);
-            return _Length;
+            return DiskTools.GetFileSize(FullFileName);
         }
 
         public string Name

@@ -671,7 +671,7 @@ namespace VidInfo
                                     Out += "\t\t<VideoScanType>" + mi.VideoScanType + "</VideoScanType>\r\n";
                                     // AudioStreams and AudioStreamsInformed both report the raw
                                     // stream count. AudioStreamsValid reports the filtered count.
-                                    Out += "\t\t<AudioStreams>" + mi.NumberOfAudioStreams.ToString().ToString() + "</AudioStreams>\r\n";
+                                    Out += "\t\t<AudioStreams>" + mi.NumberOfAudioStreams.ToString() + "</AudioStreams>\r\n";
                                     Out += "\t\t<AudioStreamsInformed>" + mi.NumberOfAudioStreams.ToString() + "</AudioStreamsInformed>\r\n";
                                     Out += "\t\t<AudioStreamsValid>" + GoodStreams.ToString() + "</AudioStreamsValid>\r\n";
                                     Out += "\t\t<AudioPreferedStream>" + (mi.WhichStreamToUseForAudio + 1).ToString() + "</AudioPreferedStream>\r\n";

@@ -194,7 +194,7 @@ namespace ffprobe
 		public string VideoPixFmt
 		{
 			get {
-				return VideoStream.PixelFormat; ;
+				return VideoStream.PixelFormat;
 			}
 		}
 
@@ -419,8 +419,7 @@ namespace ffprobe
 			public string SimpleCodec
 			{
 				get {
-					string _code = string.Empty;
-					_code = Tag("codec_long_name");
+					string _code = Tag("codec_long_name");
 					if (_code.Contains("(")) return Utils.ChopperBlank(_code, "(", ")", 0, true).Trim();
 					else return Tag("codec_name").ToUpper();
 				}
@@ -655,8 +654,7 @@ namespace ffprobe
 		public string AudioCodecSimple
 		{
 			get {
-				string tmp_all_codec = string.Empty;
-				tmp_all_codec = AudioStream.Tag("codec_long_name");
+				string tmp_all_codec = AudioStream.Tag("codec_long_name");
 				if (tmp_all_codec.Contains("(")) return Utils.ChopperBlank(tmp_all_codec, "(", ")", 0, true).Trim();
 				else return AudioStream.Tag("codec_name").ToUpper();
 			}
@@ -665,9 +663,7 @@ namespace ffprobe
 		public string AudioCodecSimple_old
 		{
 			get {
-				string tmp_codec = string.Empty;
-				tmp_codec = this.AudioCodecRaw;
-				tmp_codec = Utils.StringReplace(this.AudioCodecRaw, "A_", string.Empty, true, Utils.StringReplacePosition.Beginning);
+				string tmp_codec = Utils.StringReplace(this.AudioCodecRaw, "A_", string.Empty, true, Utils.StringReplacePosition.Beginning);
 				tmp_codec = Utils.Chopper(Utils.Chopper(tmp_codec, null, "("), null, "/").Trim();
 				tmp_codec = Utils.ReplaceCharacters(tmp_codec, new char[] { '-', ' ' }, string.Empty);
 				//
@@ -713,9 +709,8 @@ namespace ffprobe
 				string _as_ratio_string = "unknown";
 				try
 				{
-					string[] spl_ar = { VideoWidth.ToString(), VideoHeight.ToString() };
-					double _ratio_width = Utils.CDbl_FFPROBE(spl_ar[0], 0);
-					double _ratio_height = Utils.CDbl_FFPROBE(spl_ar[1], 0);
+					double _ratio_width = Utils.CDbl_FFPROBE(VideoWidth, 0);
+					double _ratio_height = Utils.CDbl_FFPROBE(VideoHeight, 0);
 					double _global_calc_var = _ratio_width / _ratio_height;
 					// No height gives NaN or infinity, which stays "unknown".
 					if (double.IsNaN(_global_calc_var) || double.IsInfinity(_global_calc_var)) return _as_ratio_string;
