@@ -69,25 +69,25 @@ namespace VidInfo
                 try
                 {
                     // Retry using Exact Height & Width
-                    double aspctRatio = Utils.CDbl(this.Width, 0) / Utils.CDbl(this.Height, 0);
+                    double aspectRatio = Utils.CDbl(this.Width, 0) / Utils.CDbl(this.Height, 0);
                     // No height gives NaN or infinity, not an exception: the old way is used then
-                    if (double.IsNaN(aspctRatio) || double.IsInfinity(aspctRatio)) throw new DivideByZeroException();
+                    if (double.IsNaN(aspectRatio) || double.IsInfinity(aspectRatio)) throw new DivideByZeroException();
 
                     // Buckets by width/height, e.g. 720x480 gives 1.5 which is "4:3", and
                     // 1920x1080 gives 1.78 which is "16:9".
-                    if (aspctRatio <= 1.50)
+                    if (aspectRatio <= 1.50)
                     {
                         sResult = "4:3";
                     }
-                    else if (aspctRatio <= 1.70)
+                    else if (aspectRatio <= 1.70)
                     {
                         sResult = "5:3";
                     }
-                    else if (aspctRatio <= 1.80)
+                    else if (aspectRatio <= 1.80)
                     {
                         sResult = "16:9";
                     }
-                    else if (aspctRatio <= 2.00)
+                    else if (aspectRatio <= 2.00)
                     {
                         sResult = "1.85:1";
                     }
@@ -142,7 +142,7 @@ namespace VidInfo
         {
             get
             {
-                string sWidth = "0.00:1";
+                string sResult = "0.00:1";
 
                 try
                 {
@@ -157,7 +157,7 @@ namespace VidInfo
                 catch { }
 
                 // Returned when the label has no ':' part to divide, such as "unknown".
-                return sWidth;
+                return sResult;
             }
         }
 
@@ -312,25 +312,25 @@ namespace VidInfo
                 // example string:
                 // Stream #0.0: Video: wmv2, yuv420p, 720x480 [PAR 1:1 DAR 3:2], q=2-31, 727 kb/s, 29.97 fps, 1k tbn, 29.97 tbc
                 // result should be 29.97
-                string sRight_VideoBitrateChunk = Utils.ChopperBlank(sResultChunk, ": Video: ", "\r\n");
+                string sRight_VideoFrameRateChunk = Utils.ChopperBlank(sResultChunk, ": Video: ", "\r\n");
 
                 // Keeps the text between the first ", " and " tbr", then drops everything up to
                 // "fps, " or "kb/s, " so the rate is left.
-                sRight_VideoBitrateChunk = Utils.ChopperBlank(sRight_VideoBitrateChunk, ", ", " tbr");
-                if (sRight_VideoBitrateChunk.Contains("fps")) sRight_VideoBitrateChunk = Utils.ChopperBlank(sRight_VideoBitrateChunk, "fps, ", string.Empty);
+                sRight_VideoFrameRateChunk = Utils.ChopperBlank(sRight_VideoFrameRateChunk, ", ", " tbr");
+                if (sRight_VideoFrameRateChunk.Contains("fps")) sRight_VideoFrameRateChunk = Utils.ChopperBlank(sRight_VideoFrameRateChunk, "fps, ", string.Empty);
                 // 23.98 (tbr)
-                if (sRight_VideoBitrateChunk.Contains("kb/s")) sRight_VideoBitrateChunk = Utils.ChopperBlank(sRight_VideoBitrateChunk, "kb/s, ", string.Empty);
+                if (sRight_VideoFrameRateChunk.Contains("kb/s")) sRight_VideoFrameRateChunk = Utils.ChopperBlank(sRight_VideoFrameRateChunk, "kb/s, ", string.Empty);
 
                 // Strips comma-separated lead-in pieces one at a time until none remain, leaving
                 // only the last field.
-                while (sRight_VideoBitrateChunk.Contains(","))
+                while (sRight_VideoFrameRateChunk.Contains(","))
                 {
                     // 23.98 (tbr), 1k (tbn), 
-                    sRight_VideoBitrateChunk = Utils.Chopper(sRight_VideoBitrateChunk, @",", string.Empty).Trim();
+                    sRight_VideoFrameRateChunk = Utils.Chopper(sRight_VideoFrameRateChunk, @",", string.Empty).Trim();
                 }
 
                 // do not trim
-                return sRight_VideoBitrateChunk;
+                return sRight_VideoFrameRateChunk;
             }
         }
 
@@ -397,8 +397,8 @@ namespace VidInfo
 
                 if (sRight_AudioBitrateChunk.Contains(", "))
                 {
-                    string x = sRight_AudioBitrateChunk.Substring(sRight_AudioBitrateChunk.LastIndexOf(", ") + 2);
-                    return Utils.CInt(Utils.ChopperBlank(x, string.Empty, " kb/s"), 0).ToString();
+                    string sBitratePart = sRight_AudioBitrateChunk.Substring(sRight_AudioBitrateChunk.LastIndexOf(", ") + 2);
+                    return Utils.CInt(Utils.ChopperBlank(sBitratePart, string.Empty, " kb/s"), 0).ToString();
                 }
                 else return string.Empty;
             }

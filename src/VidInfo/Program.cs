@@ -577,14 +577,14 @@ namespace VidInfo
                                     // combined channel count are listed. The counter keeps element
                                     // names contiguous. For example, if streams 0 and 2 qualify,
                                     // they become AudioStreamDetails0 and AudioStreamDetails1.
-                                    int pgi = 0;
+                                    int GoodStreams = 0;
                                     for (int i = 0; i < fp.AudioStreams.Count; i++)
                                     {
                                         if (Utils.CDbl(fp.AudioStreams[i].Tag("bit_rate")) != 0 ||
                                             Utils.CInt(fp.AudioStreams[i].AudioChannelsCombined) != 0)
                                         {
-                                            pgi++;
-                                            Out += "\t\t<AudioStreamDetails" + (pgi - 1).ToString() + ">\r\n";
+                                            GoodStreams++;
+                                            Out += "\t\t<AudioStreamDetails" + (GoodStreams - 1).ToString() + ">\r\n";
                                             // Preferred compares against the stream's original
                                             // index, not the contiguous number in the element
                                             // name.
@@ -607,7 +607,7 @@ namespace VidInfo
                                             // integer. For example, a rating of 4.5 is written as
                                             // 90.
                                             Out += "\t\t\t<RatedQuality>" + (fp.RateAudioQuality(i) * 20).ToString("0") + "</RatedQuality>\r\n";
-                                            Out += "\t\t</AudioStreamDetails" + (pgi - 1).ToString() + ">\r\n";
+                                            Out += "\t\t</AudioStreamDetails" + (GoodStreams - 1).ToString() + ">\r\n";
                                         }
                                     }
                                     // Subtitle streams are never filtered, so their element
@@ -823,7 +823,7 @@ namespace VidInfo
                             Out += "\t\t<AudioFreq>" + fp.AudioFreq.ToString() + "</AudioFreq>\r\n";
                             Out += "\t\t<AudioCodec>" + fp.AudioCodec + "</AudioCodec>\r\n";
                             Out += "\t\t<AudioCodecRaw>" + fp.AudioCodecSimple + "</AudioCodecRaw>\r\n";
-                            int pgi = 0;
+                            int GoodStreams = 0;
                             // The filter and numbering are the same as in the combined ffprobe
                             // section. Here the bitrate is read from the bit_rate tag, not from
                             // the stream's Bitrate member.
@@ -832,8 +832,8 @@ namespace VidInfo
                                 if (Utils.CDbl(fp.AudioStreams[i].Tag("bit_rate")) != 0 ||
                                     Utils.CInt(fp.AudioStreams[i].AudioChannelsCombined) != 0)
                                 {
-                                    pgi++;
-                                    Out += "\t\t<AudioStreamDetails" + (pgi - 1).ToString() + ">\r\n";
+                                    GoodStreams++;
+                                    Out += "\t\t<AudioStreamDetails" + (GoodStreams - 1).ToString() + ">\r\n";
                                     Out += "\t\t\t<Preferred>" + (i == fp.WhichStreamToUseForAudio ? "Yes" : "No") + "</Preferred>\r\n";
                                     Out += "\t\t\t<Title>" + XmlText(fp.AudioStreams[i].Title) + "</Title>\r\n";
                                     Out += "\t\t\t<Default>" + (fp.AudioStreams[i].Tag("disposition:default") == "1" ? "Yes" : "No") + "</Default>\r\n";
@@ -848,7 +848,7 @@ namespace VidInfo
                                     // The raw codec is the stream's codec_name tag in upper case.
                                     Out += "\t\t\t<CodecRaw>" + fp.AudioStreams[i].Tag("codec_name").ToUpper() + "</CodecRaw>\r\n";
                                     Out += "\t\t\t<RatedQuality>" + (fp.RateAudioQuality(i) * 20).ToString("0") + "</RatedQuality>\r\n";
-                                    Out += "\t\t</AudioStreamDetails" + (pgi - 1).ToString() + ">\r\n";
+                                    Out += "\t\t</AudioStreamDetails" + (GoodStreams - 1).ToString() + ">\r\n";
                                 }
                             }
                             Out += "\t\t<SubtitleStreams>" + fp.SubtitleStreams.Count.ToString() + "</SubtitleStreams>\r\n";

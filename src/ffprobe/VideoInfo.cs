@@ -43,11 +43,11 @@ namespace ffprobe
 			this.VideoFile = file_in.Trim();
 			//
 			//ffprobe.exe -hide_banner -v warning -analyzeduration 900000000 -probesize 900000 -print_format compact -show_format -show_streams -show_entries format=duration -find_stream_info -i "movie.mkv"
-			string FFMPEG_ARGS = "-hide_banner -v warning -analyzeduration 900000000 -probesize 900000 -print_format compact -show_format -show_streams -show_entries format=duration -find_stream_info -i \"" + VideoFile.Replace("\"", "\\\"") + "\"";
+			string FFPROBE_ARGS = "-hide_banner -v warning -analyzeduration 900000000 -probesize 900000 -print_format compact -show_format -show_streams -show_entries format=duration -find_stream_info -i \"" + VideoFile.Replace("\"", "\\\"") + "\"";
 			//
 			//get all the data ffprobe has about the video
-			if (Utils.WindowsEnvironment) ffprobeAllTXT = ProgramLauncher.LaunchProgram("ffprobe.exe", FFMPEG_ARGS).Trim() + System.Environment.NewLine + System.Environment.NewLine;
-			else ffprobeAllTXT = ProgramLauncher.LaunchProgram("ffprobe", FFMPEG_ARGS) + System.Environment.NewLine + System.Environment.NewLine;
+			if (Utils.WindowsEnvironment) ffprobeAllTXT = ProgramLauncher.LaunchProgram("ffprobe.exe", FFPROBE_ARGS).Trim() + System.Environment.NewLine + System.Environment.NewLine;
+			else ffprobeAllTXT = ProgramLauncher.LaunchProgram("ffprobe", FFPROBE_ARGS) + System.Environment.NewLine + System.Environment.NewLine;
 			//
 			//ffprobeFormatTXT = container info
 			ffprobeFormatTXT = Utils.ChopperBlank(ffprobeAllTXT, "format|", Environment.NewLine, 0, true) + System.Environment.NewLine;
@@ -314,10 +314,10 @@ namespace ffprobe
 					if (_best_codec.ToLower().Contains("eac3")) return "AC3";
 					if (_best_codec.ToLower().StartsWith("dts") || _best_codec.ToLower().Contains("dtsvorbis"))
 					{
-						// Line 274 has already removed spaces and hyphens from the codec name. So
-						// " hd" and " ma" can match in the codec only through underscores turned
-						// into spaces, for example "dts_hd". Otherwise they match through the
-						// profile tag.
+						// ReplaceCharacters above has already removed spaces and hyphens from the
+						// codec name. So " hd" and " ma" can match in the codec only through
+						// underscores turned into spaces, for example "dts_hd". Otherwise they
+						// match through the profile tag.
 						bool _DTSHD = (_best_codec.ToLower().Replace("-", " ").Replace("_", " ").Contains(" hd") || Tag("profile").ToLower().Replace("-", " ").Replace("_", " ").Contains(" hd"));
 						bool _DTSMA = (_best_codec.ToLower().Replace("-", " ").Replace("_", " ").Contains(" ma") || Tag("profile").ToLower().Replace("-", " ").Replace("_", " ").Contains(" ma"));
 						if (_DTSHD && _DTSMA) return "DTS-HD MA";
@@ -503,14 +503,14 @@ namespace ffprobe
 					// Channel counts without a layout are mapped to their main channels: 6 becomes
 					// 5 (as in 5.1), 8 becomes 7. Counts of 2 or fewer pass through unchanged, and
 					// unlisted counts return the raw channel count.
-					int tmp_ch2 = this.AudioChannelsCombined;
-					if (tmp_ch2 <= 2) return tmp_ch2;
-					if (tmp_ch2 == 3) return 2;
-					if (tmp_ch2 == 4) return 3;
-					if (tmp_ch2 == 6) return 5;
-					if (tmp_ch2 == 7) return 5;
-					if (tmp_ch2 == 8) return 7;
-					if (tmp_ch2 == 9) return 7;
+					int _combined_channels = this.AudioChannelsCombined;
+					if (_combined_channels <= 2) return _combined_channels;
+					if (_combined_channels == 3) return 2;
+					if (_combined_channels == 4) return 3;
+					if (_combined_channels == 6) return 5;
+					if (_combined_channels == 7) return 5;
+					if (_combined_channels == 8) return 7;
+					if (_combined_channels == 9) return 7;
 					//
 					return Utils.CInt(_channels_str, 0);
 				}
@@ -711,15 +711,15 @@ namespace ffprobe
 				{
 					double _ratio_width = Utils.CDbl_FFPROBE(VideoWidth, 0);
 					double _ratio_height = Utils.CDbl_FFPROBE(VideoHeight, 0);
-					double _global_calc_var = _ratio_width / _ratio_height;
+					double _ratio = _ratio_width / _ratio_height;
 					// No height gives NaN or infinity, which stays "unknown".
-					if (double.IsNaN(_global_calc_var) || double.IsInfinity(_global_calc_var)) return _as_ratio_string;
+					if (double.IsNaN(_ratio) || double.IsInfinity(_ratio)) return _as_ratio_string;
 					// Ratio bands by width divided by height. 1920x1080 gives 1.78, which is
 					// "16:9"; 1920x800 gives 2.4, which is "2.35:1".
-					if (_global_calc_var <= 1.50) _as_ratio_string = "4:3";
-					else if (_global_calc_var <= 1.70) _as_ratio_string = "5:3";
-					else if (_global_calc_var <= 1.80) _as_ratio_string = "16:9";
-					else if (_global_calc_var <= 2.00) _as_ratio_string = "1.85:1";
+					if (_ratio <= 1.50) _as_ratio_string = "4:3";
+					else if (_ratio <= 1.70) _as_ratio_string = "5:3";
+					else if (_ratio <= 1.80) _as_ratio_string = "16:9";
+					else if (_ratio <= 2.00) _as_ratio_string = "1.85:1";
 					else _as_ratio_string = "2.35:1";
 				}
 				catch { }
@@ -1232,7 +1232,7 @@ namespace ffprobe
 		{
 			try
 			{
-				string _srt_mediainfo_format = Path.GetFileName(filename).ToLower(); //#filename extension is the va, as ex. "something.en.srt" holds the magical inverted detection key.
+				string _file_name = Path.GetFileName(filename).ToLower(); //#filename extension is the va, as ex. "something.en.srt" holds the magical inverted detection key.
 				string _actual_located_lang = Path.GetFileNameWithoutExtension(filename).ToLower(); //#filename extension is the va, as ex. "something.en.srt" holds the magical inverted detection key.
 				// This takes the text after the last dot of the name without its extension. A name
 				// with no inner dot gets an empty code.
@@ -1270,24 +1270,24 @@ namespace ffprobe
 				}
 				//
 				//fanciful, but the odds for needing it are quite low at the current time
-				if (_srt_mediainfo_format.Length > 10) _srt_mediainfo_format = _srt_mediainfo_format.Substring(10);
+				if (_file_name.Length > 10) _file_name = _file_name.Substring(10);
 				//
 				//                   //AVS+ valid strings are English, German, Spanish, Italian, Russian, Urkaine, Thai, Chinese, and Japanese	
-				if (_srt_mediainfo_format.Contains("chinese")) return "chi";
-				if (_srt_mediainfo_format.Contains("czech")) return "cze";
-				if (_srt_mediainfo_format.Contains("danish")) return "dan";
-				if (_srt_mediainfo_format.Contains("english")) return "eng";
-				if (_srt_mediainfo_format.Contains("finnish")) return "fin";
-				if (_srt_mediainfo_format.Contains("french")) return "fre";
-				if (_srt_mediainfo_format.Contains("german")) return "ger";
-				if (_srt_mediainfo_format.Contains("hindi")) return "hin";
-				if (_srt_mediainfo_format.Contains("italian")) return "ita";
-				if (_srt_mediainfo_format.Contains("korean")) return "kor";
-				if (_srt_mediainfo_format.Contains("norwegian")) return "nor";
-				if (_srt_mediainfo_format.Contains("polish")) return "pol";
-				if (_srt_mediainfo_format.Contains("russian")) return "rus";
-				if (_srt_mediainfo_format.Contains("spanish")) return "spa";
-				if (_srt_mediainfo_format.Contains("swedish")) return "swe";
+				if (_file_name.Contains("chinese")) return "chi";
+				if (_file_name.Contains("czech")) return "cze";
+				if (_file_name.Contains("danish")) return "dan";
+				if (_file_name.Contains("english")) return "eng";
+				if (_file_name.Contains("finnish")) return "fin";
+				if (_file_name.Contains("french")) return "fre";
+				if (_file_name.Contains("german")) return "ger";
+				if (_file_name.Contains("hindi")) return "hin";
+				if (_file_name.Contains("italian")) return "ita";
+				if (_file_name.Contains("korean")) return "kor";
+				if (_file_name.Contains("norwegian")) return "nor";
+				if (_file_name.Contains("polish")) return "pol";
+				if (_file_name.Contains("russian")) return "rus";
+				if (_file_name.Contains("spanish")) return "spa";
+				if (_file_name.Contains("swedish")) return "swe";
 			}
 			catch { }
 			//
