@@ -1199,12 +1199,12 @@ namespace ffprobe
 							// does not pick it.
 							if (_str_oneline.ToLower().StartsWith("codec_name=jp")) _stream.Kind = StreamKind.Image; //jpg/jpeg
 							if (_str_oneline == "codec_name=png") _stream.Kind = StreamKind.Image;
-							if (_str_oneline.ToLower().Contains("codec_name=") && _str_oneline.ToLower().Contains("jp" + "g")) _stream.Kind = StreamKind.Image;
+							if (_str_oneline.ToLower().Contains("codec_name=") && _str_oneline.ToLower().Contains("jpg")) _stream.Kind = StreamKind.Image;
 							if (_str_oneline.ToLower().Contains("codec_name=") && _str_oneline.ToLower().Contains("jpeg")) _stream.Kind = StreamKind.Image;
-							if (_str_oneline == "DISPOSITION:attached_pic=" + "1") _stream.Kind = StreamKind.Image; //jpg/jpeg
+							if (_str_oneline == "DISPOSITION:attached_pic=1") _stream.Kind = StreamKind.Image; //jpg/jpeg
 																													//
 							if (_str_oneline.ToLower().Contains("tag:mimetype=image/")) _stream.Kind = StreamKind.Image;
-							if (_str_oneline.ToLower().Contains("tag:filename=") && _str_oneline.ToLower().EndsWith("." + "jpg")) _stream.Kind = StreamKind.Image;
+							if (_str_oneline.ToLower().Contains("tag:filename=") && _str_oneline.ToLower().EndsWith(".jpg")) _stream.Kind = StreamKind.Image;
 							if (_str_oneline.ToLower().Contains("tag:filename=") && _str_oneline.ToLower().EndsWith(".jpeg")) _stream.Kind = StreamKind.Image;
 							if (_str_oneline.ToLower().Contains("tag:filename=") && _str_oneline.ToLower().EndsWith(".png")) _stream.Kind = StreamKind.Image;
 						}
