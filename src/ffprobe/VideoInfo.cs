@@ -966,7 +966,7 @@ namespace ffprobe
 			try
 			{
 				//
-				double _DTSMA_or_FLAC_bonus = 0;
+				double _codec_bonus = 0;
 				string _codec = this.AudioStreams[iWhichStream].FriendlyCodec;
 				// Builds a layout string of main channels, a dot, then the remaining channels. For
 				// example, 6 combined and 5 main give "5.1"; 2 and 2 give "2.0".
@@ -976,16 +976,16 @@ namespace ffprobe
 				_codec = _codec.ToUpper().Replace("-", "").Replace(" ", "").Replace("_", "").Replace("MPEG", "MP3").Replace("EAC3", "AC3");
 				//
 				 //data about codecs mostly gathered from https://filehippo.com/software_audio-codecs/
-				if (_codec == "DTSHDMA") _DTSMA_or_FLAC_bonus = 5.000; //ROOF is here
-				else if (_codec == "TRUEHD") _DTSMA_or_FLAC_bonus = 5.000; //TrueHD is constructed of flac-25%/50%-vbr plus ac3-25%-cbr
-				else if (_codec == "DTSHD" || _codec.Contains("FLAC")) _DTSMA_or_FLAC_bonus = 4.500; //DTS-HD is constructed of DTS-ES plus DTS
-				else if (_codec == "DTSES") _DTSMA_or_FLAC_bonus = 4.250; //DTS+DtsX+DtsMA
-				else if (_codec == "DTS" || _codec == "ADTS") _DTSMA_or_FLAC_bonus = 4.000;
-				else if (_codec == "AAC") _DTSMA_or_FLAC_bonus = 3.500;
-				else if (_codec == "AC3") _DTSMA_or_FLAC_bonus = 3.000;
-				else if (_codec == "MP3") _DTSMA_or_FLAC_bonus = 2.200;
-				else if (_codec == "WMA") _DTSMA_or_FLAC_bonus = 1.800;
-				else if (_codec == "VORBIS") _DTSMA_or_FLAC_bonus = 1.000;
+				if (_codec == "DTSHDMA") _codec_bonus = 5.000; //ROOF is here
+				else if (_codec == "TRUEHD") _codec_bonus = 5.000; //TrueHD is constructed of flac-25%/50%-vbr plus ac3-25%-cbr
+				else if (_codec == "DTSHD" || _codec.Contains("FLAC")) _codec_bonus = 4.500; //DTS-HD is constructed of DTS-ES plus DTS
+				else if (_codec == "DTSES") _codec_bonus = 4.250; //DTS+DtsX+DtsMA
+				else if (_codec == "DTS" || _codec == "ADTS") _codec_bonus = 4.000;
+				else if (_codec == "AAC") _codec_bonus = 3.500;
+				else if (_codec == "AC3") _codec_bonus = 3.000;
+				else if (_codec == "MP3") _codec_bonus = 2.200;
+				else if (_codec == "WMA") _codec_bonus = 1.800;
+				else if (_codec == "VORBIS") _codec_bonus = 1.000;
 				//
 				double _kbit_bonus = 0;
 				if (_kbit > 0)
@@ -1022,13 +1022,13 @@ namespace ffprobe
 					// The bitrate score is counted twice, so bitrate carries half the weight. For
 					// example, DTS (4.0) at 1509 kbit (5.0) in 5.1 (5.0) gives (4 + 5 + 5 + 5) / 4
 					// = 4.75.
-					_final_quality = (_DTSMA_or_FLAC_bonus + _kbit_bonus + _kbit_bonus + _channels_bonus) / 4;
+					_final_quality = (_codec_bonus + _kbit_bonus + _kbit_bonus + _channels_bonus) / 4;
 				}
 				else
 				{
 					// Without a bitrate only codec and channels count, for example (4 + 5) / 2 =
 					// 4.5, so such streams are not pulled down by a zero bitrate score.
-					_final_quality = (_DTSMA_or_FLAC_bonus + _channels_bonus) / 2;
+					_final_quality = (_codec_bonus + _channels_bonus) / 2;
 				}
 				//
 				return _final_quality;
