@@ -174,38 +174,35 @@ namespace VidInfo
         /// </summary>
         public double RateAudioQuality(int i)
         {
-            ffprobe.VideoInfo.StreamDetails stream = new ffprobe.VideoInfo.StreamDetails { Kind = ffprobe.VideoInfo.StreamKind.Audio, Codec = AudioCodec(i) };
-            stream.ffprobe_parts.Add("bit_rate=" + AudioBitrateRaw(i));
-            stream.ffprobe_parts.Add("channels=" + AudioChannelsCombined(i));
-            stream.ffprobe_parts.Add("profile=" + AudioCodec(i));
             ffprobe.VideoInfo rating = new ffprobe.VideoInfo();
-            rating.FileStreams.Add(stream);
+            rating.FileStreams.Add(AudioStreamForRating(i));
             return rating.RateAudioQuality(0);
         }
 
         /// <summary>
-        /// The audio stream rated best; the first one on a tie.
+        /// The audio stream that ffprobe's VideoInfo.WhichStreamToUseForAudio chooses among these.
         /// </summary>
         public int WhichStreamToUseForAudio
         {
             get
             {
-                // Rated once: the report asks for it many times
+                // Chosen once: the report asks for it many times
                 if (this._WhichStreamToUseForAudio != -1) return this._WhichStreamToUseForAudio;
-                int best = 0;
-                double highest = RateAudioQuality(0);
-                for (int i = 1; i < NumberOfAudioStreams; i++)
-                {
-                    double rating = RateAudioQuality(i);
-                    if (rating > highest)
-                    {
-                        highest = rating;
-                        best = i;
-                    }
-                }
-                this._WhichStreamToUseForAudio = best;
-                return best;
+                ffprobe.VideoInfo rating = new ffprobe.VideoInfo();
+                for (int i = 0; i < NumberOfAudioStreams; i++) rating.FileStreams.Add(AudioStreamForRating(i));
+                this._WhichStreamToUseForAudio = rating.WhichStreamToUseForAudio;
+                return this._WhichStreamToUseForAudio;
             }
+        }
+
+        // The stream's codec, bit rate and channels as an ffprobe stream record
+        private ffprobe.VideoInfo.StreamDetails AudioStreamForRating(int i)
+        {
+            ffprobe.VideoInfo.StreamDetails stream = new ffprobe.VideoInfo.StreamDetails { Kind = ffprobe.VideoInfo.StreamKind.Audio, Codec = AudioCodec(i) };
+            stream.ffprobe_parts.Add("bit_rate=" + AudioBitrateRaw(i));
+            stream.ffprobe_parts.Add("channels=" + AudioChannelsCombined(i));
+            stream.ffprobe_parts.Add("profile=" + AudioCodec(i));
+            return stream;
         }
 
         public string AudioLanguage(int i)
